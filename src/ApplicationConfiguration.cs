@@ -1,6 +1,6 @@
 /*
- * Sets process-wide Windows Forms defaults: visual styles, GDI text rendering and system-aware
- * DPI, before any window exists.
+ * Sets process-wide Windows Forms defaults: visual styles and GDI text rendering, before any
+ * window exists. net48's Windows Forms has no SetHighDpiMode, so DPI awareness is left as it is.
  */
 namespace Hamlib_Mittari;
 
@@ -10,6 +10,5 @@ static class ApplicationConfiguration
     {
         System.Windows.Forms.Application.EnableVisualStyles();
         System.Windows.Forms.Application.SetCompatibleTextRenderingDefault(false);
-        System.Windows.Forms.Application.SetHighDpiMode(System.Windows.Forms.HighDpiMode.SystemAware);
     }
 }
