@@ -9,7 +9,7 @@ namespace Hamlib_Mittari
 {
     public class Hamlib
     {
-        private Thread? lukuSaie;
+        private volatile Thread? lukuSaie;
         private bool saieKaynnissa = false;
 
         public void Kaynnista()
@@ -29,7 +29,7 @@ namespace Hamlib_Mittari
 
         private void LueHamlibRajapintaa()
         {
-            while (saieKaynnissa)
+            while (saieKaynnissa && lukuSaie == Thread.CurrentThread)
             {
                 try
                 {
@@ -48,7 +48,7 @@ namespace Hamlib_Mittari
                             Muuttujat.LisaaLokiin("Yhteys muodostettu onnistuneesti.");
                             Muuttujat.OnkoYhdistetty = true;
 
-                            while (saieKaynnissa && tcpClient.Connected)
+                            while (saieKaynnissa && lukuSaie == Thread.CurrentThread && tcpClient.Connected)
                             {
                                 // 1. PTT (T)
                                 writer.WriteLine("t");

@@ -41,6 +41,11 @@ namespace Hamlib_Mittari.Tests
                 Assert.True(ValeRigctld.Odota(() => rig.Komennot.Count(k => k == "t") >= kysyttyja + 2));
                 Assert.True(Muuttujat.OnkoTx);
 
+                // Pysäytys ja heti uusi käynnistys: vanha säie sulkee yhteytensä, vain uusi kyselee.
+                hamlib.Pysayta();
+                hamlib.Kaynnista();
+                Assert.True(ValeRigctld.Odota(() => rig.Yhteyksia == 2));
+
                 // Yhteyden katketessa OnkoYhdistetty putoaa.
                 rig.Dispose();
                 Assert.True(ValeRigctld.Odota(() => !Muuttujat.OnkoYhdistetty));

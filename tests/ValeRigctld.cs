@@ -23,6 +23,7 @@ namespace Hamlib_Mittari.Tests
         public readonly ConcurrentDictionary<string, string> Vastaukset = new ConcurrentDictionary<string, string>();
         public readonly ConcurrentQueue<string> Komennot = new ConcurrentQueue<string>();
         public volatile bool AsiakasYhdistetty;
+        public volatile int Yhteyksia;
 
         public int Portti => ((IPEndPoint)kuuntelija.LocalEndpoint).Port;
 
@@ -43,6 +44,7 @@ namespace Hamlib_Mittari.Tests
                     using (var kirjoittaja = new StreamWriter(asiakas.GetStream()) { AutoFlush = true })
                     {
                         AsiakasYhdistetty = true;
+                        Yhteyksia++;
                         string komento;
                         while ((komento = lukija.ReadLine()) != null)
                         {
