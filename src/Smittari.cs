@@ -279,8 +279,8 @@ namespace Hamlib_Mittari
 
             // Asteikkojen säteet ulkoa sisään: S, PWR, SWR ja ALC
             int rpw = rp - ri;
-            int rhi = rp - (int)(ri * 2.5f);
-            int rii = rp - (int)(ri * 4.0f);
+            int rswr = rp - (int)(ri * 2.5f);
+            int ralc = rp - (int)(ri * 4.0f);
 
             // Offset for the second copy of each arc, drawn alongside to thicken the line; it is
             // at least 1 px.
@@ -367,39 +367,39 @@ namespace Hamlib_Mittari
                 // -----------------------------------------------------
                 // 3. SWR
                 // -----------------------------------------------------
-                g.DrawArc(tyyliKynaVihrea, cx - rhi, cy - rhi, rhi * 2, rhi * 2, alkuAsteet, asteJana * 0.25f);
+                g.DrawArc(tyyliKynaVihrea, cx - rswr, cy - rswr, rswr * 2, rswr * 2, alkuAsteet, asteJana * 0.25f);
                 // Green for 1–1.5 (0–0.25), black for 1.5–3 (0.25–0.60), and red from 3 to ∞
                 // (0.60–1.0).
-                g.DrawArc(tyyliKynaVihrea, cx - (rhi + xo), cy - (rhi + xo), (rhi + xo) * 2, (rhi + xo) * 2, alkuAsteet, asteJana * 0.25f);
-                g.DrawArc(tyyliKynaOhut, cx - rhi, cy - rhi, rhi * 2, rhi * 2, alkuAsteet + asteJana * 0.25f, asteJana * 0.35f);
-                g.DrawArc(tyyliKynaOhut, cx - (rhi + xo), cy - (rhi + xo), (rhi + xo) * 2, (rhi + xo) * 2, alkuAsteet + asteJana * 0.25f, asteJana * 0.35f);
-                g.DrawArc(tyyliKynaPunainenPaks, cx - rhi, cy - rhi, rhi * 2, rhi * 2, alkuAsteet + asteJana * 0.60f, asteJana * 0.40f);
-                g.DrawArc(tyyliKynaPunainenPaks, cx - (rhi + xo), cy - (rhi + xo), (rhi + xo) * 2, (rhi + xo) * 2, alkuAsteet + asteJana * 0.60f, asteJana * 0.40f);
+                g.DrawArc(tyyliKynaVihrea, cx - (rswr + xo), cy - (rswr + xo), (rswr + xo) * 2, (rswr + xo) * 2, alkuAsteet, asteJana * 0.25f);
+                g.DrawArc(tyyliKynaOhut, cx - rswr, cy - rswr, rswr * 2, rswr * 2, alkuAsteet + asteJana * 0.25f, asteJana * 0.35f);
+                g.DrawArc(tyyliKynaOhut, cx - (rswr + xo), cy - (rswr + xo), (rswr + xo) * 2, (rswr + xo) * 2, alkuAsteet + asteJana * 0.25f, asteJana * 0.35f);
+                g.DrawArc(tyyliKynaPunainenPaks, cx - rswr, cy - rswr, rswr * 2, rswr * 2, alkuAsteet + asteJana * 0.60f, asteJana * 0.40f);
+                g.DrawArc(tyyliKynaPunainenPaks, cx - (rswr + xo), cy - (rswr + xo), (rswr + xo) * 2, (rswr + xo) * 2, alkuAsteet + asteJana * 0.60f, asteJana * 0.40f);
 
-                PiirraTekstiKulmaan(g, "SWR", alkuAsteet - 9, cx, cy, rhi + (xo / 2), tyyliFontti, Brushes.DarkRed);
+                PiirraTekstiKulmaan(g, "SWR", alkuAsteet - 9, cx, cy, rswr + (xo / 2), tyyliFontti, Brushes.DarkRed);
 
-                string[] hpTeksti = { "1", "1.5", "2", "3", "5", "∞" };
+                string[] swrTeksti = { "1", "1.5", "2", "3", "5", "∞" };
                 // Same breakpoints as the SWR mapping. ∞ stands at 1.0, which the mapping reaches
                 // at SWR 10.
-                float[] hpSuhde = { 0.0f, 0.25f, 0.45f, 0.60f, 0.80f, 1.0f };
+                float[] swrSuhde = { 0.0f, 0.25f, 0.45f, 0.60f, 0.80f, 1.0f };
 
-                for (int i = 0; i < hpTeksti.Length; i++)
+                for (int i = 0; i < swrTeksti.Length; i++)
                 {
-                    float asteet = alkuAsteet + (hpSuhde[i] * asteJana);
-                    PiirraAsteikkoMerkki(g, cx, cy, rhi - 3, asteet, pituusMerkki, tyyliKynaOhut);
-                    PiirraTekstiKulmaan(g, hpTeksti[i], asteet, cx, cy, rhi - (int)(10f * skaalaFontti), tyyliFontti, Brushes.DarkRed);
+                    float asteet = alkuAsteet + (swrSuhde[i] * asteJana);
+                    PiirraAsteikkoMerkki(g, cx, cy, rswr - 3, asteet, pituusMerkki, tyyliKynaOhut);
+                    PiirraTekstiKulmaan(g, swrTeksti[i], asteet, cx, cy, rswr - (int)(10f * skaalaFontti), tyyliFontti, Brushes.DarkRed);
                 }
 
                 // -----------------------------------------------------
                 // 4. ALC
                 // -----------------------------------------------------
-                g.DrawArc(tyyliKynaVihrea, cx - rii, cy - rii, rii * 2, rii * 2, alkuAsteet, asteJana * 0.5f);
+                g.DrawArc(tyyliKynaVihrea, cx - ralc, cy - ralc, ralc * 2, ralc * 2, alkuAsteet, asteJana * 0.5f);
                 // Green in the lower half and red in the upper half, split at ALC 50.
-                g.DrawArc(tyyliKynaVihrea, cx - (rii + xo), cy - (rii + xo), (rii + xo) * 2, (rii + xo) * 2, alkuAsteet, asteJana * 0.5f);
-                g.DrawArc(tyyliKynaPunainenPaks, cx - rii, cy - rii, rii * 2, rii * 2, alkuAsteet + asteJana * 0.5f, asteJana * 0.5f);
-                g.DrawArc(tyyliKynaPunainenPaks, cx - (rii + xo), cy - (rii + xo), (rii + xo) * 2, (rii + xo) * 2, alkuAsteet + asteJana * 0.5f, asteJana * 0.5f);
+                g.DrawArc(tyyliKynaVihrea, cx - (ralc + xo), cy - (ralc + xo), (ralc + xo) * 2, (ralc + xo) * 2, alkuAsteet, asteJana * 0.5f);
+                g.DrawArc(tyyliKynaPunainenPaks, cx - ralc, cy - ralc, ralc * 2, ralc * 2, alkuAsteet + asteJana * 0.5f, asteJana * 0.5f);
+                g.DrawArc(tyyliKynaPunainenPaks, cx - (ralc + xo), cy - (ralc + xo), (ralc + xo) * 2, (ralc + xo) * 2, alkuAsteet + asteJana * 0.5f, asteJana * 0.5f);
 
-                PiirraTekstiKulmaan(g, "ALC", alkuAsteet - 9, cx, cy, rii + (xo / 2), tyyliFontti, Brushes.DarkOrange);
+                PiirraTekstiKulmaan(g, "ALC", alkuAsteet - 9, cx, cy, ralc + (xo / 2), tyyliFontti, Brushes.DarkOrange);
 
                 string[] alTeksti = { "0", "20", "40", "60", "80", "100" };
                 float[] alSuhde = { 0.0f, 0.2f, 0.4f, 0.6f, 0.8f, 1.0f };
@@ -407,15 +407,15 @@ namespace Hamlib_Mittari
                 for (int i = 0; i < alTeksti.Length; i++)
                 {
                     float asteet = alkuAsteet + (alSuhde[i] * asteJana);
-                    PiirraAsteikkoMerkki(g, cx, cy, rii - 3, asteet, pituusMerkki, tyyliKynaOhut);
+                    PiirraAsteikkoMerkki(g, cx, cy, ralc - 3, asteet, pituusMerkki, tyyliKynaOhut);
                     Brush bas = alSuhde[i] <= 0.4f ? Brushes.DarkOrange : (alSuhde[i] == 0.6f ? Brushes.DarkOrange : Brushes.DarkOrange);
-                    PiirraTekstiKulmaan(g, alTeksti[i], asteet, cx, cy, rii - (int)(10f * skaalaFontti), tyyliFontti, bas);
+                    PiirraTekstiKulmaan(g, alTeksti[i], asteet, cx, cy, ralc - (int)(10f * skaalaFontti), tyyliFontti, bas);
                 }
 
                 // -----------------------------------------------------
                 // 5. VIISARIT
                 // -----------------------------------------------------
-                float ailePaks = Math.Max(1.2f, 1.6f * skaalaFontti);
+                float viisariPaks = Math.Max(1.2f, 1.6f * skaalaFontti);
 
                 // Only one mode's needles are drawn. When Muuttujat.OnkoTx is false it draws the S
                 // needle; otherwise it draws ALC, PWR and SWR in that order, so later needles
@@ -427,26 +427,26 @@ namespace Hamlib_Mittari
                     double radSmeter = (alkuAsteet + (nykyinenSuhdeS * asteJana)) * Math.PI / 180.0;
                     int xSmeter = cx + (int)(Math.Cos(radSmeter) * (rp + 6f * skaalaFontti));
                     int ySmeter = cy + (int)(Math.Sin(radSmeter) * (rp + 6f * skaalaFontti));
-                    using (Pen penSmeter = new Pen(Color.Black, ailePaks)) { g.DrawLine(penSmeter, cx, cy, xSmeter, ySmeter); }
+                    using (Pen penSmeter = new Pen(Color.Black, viisariPaks)) { g.DrawLine(penSmeter, cx, cy, xSmeter, ySmeter); }
                 }
                 else
                 {
                     double radAlc = (alkuAsteet + (nykyinenSuhdeAlc * asteJana)) * Math.PI / 180.0;
-                    int xAlc = cx + (int)(Math.Cos(radAlc) * (rii + 2f * skaalaFontti));
-                    int yAlc = cy + (int)(Math.Sin(radAlc) * (rii + 2f * skaalaFontti));
-                    using (Pen penAlc = new Pen(Color.DarkOrange, ailePaks * 0.9f)) { g.DrawLine(penAlc, cx, cy, xAlc, yAlc); }
+                    int xAlc = cx + (int)(Math.Cos(radAlc) * (ralc + 2f * skaalaFontti));
+                    int yAlc = cy + (int)(Math.Sin(radAlc) * (ralc + 2f * skaalaFontti));
+                    using (Pen penAlc = new Pen(Color.DarkOrange, viisariPaks * 0.9f)) { g.DrawLine(penAlc, cx, cy, xAlc, yAlc); }
 
                     double radPwr = (alkuAsteet + (nykyinenSuhdePwr * asteJana)) * Math.PI / 180.0;
                     int xPwr = cx + (int)(Math.Cos(radPwr) * (rpw + 4f * skaalaFontti));
                     int yPwr = cy + (int)(Math.Sin(radPwr) * (rpw + 4f * skaalaFontti));
-                    using (Pen penPwr = new Pen(Color.Blue, ailePaks * 1.2f)) { g.DrawLine(penPwr, cx, cy, xPwr, yPwr); }
+                    using (Pen penPwr = new Pen(Color.Blue, viisariPaks * 1.2f)) { g.DrawLine(penPwr, cx, cy, xPwr, yPwr); }
 
                     double radSwr = (alkuAsteet + (nykyinenSuhdeSwr * asteJana)) * Math.PI / 180.0;
-                    int xSwr = cx + (int)(Math.Cos(radSwr) * (rhi + 2f * skaalaFontti));
-                    int ySwr = cy + (int)(Math.Sin(radSwr) * (rhi + 2f * skaalaFontti));
+                    int xSwr = cx + (int)(Math.Cos(radSwr) * (rswr + 2f * skaalaFontti));
+                    int ySwr = cy + (int)(Math.Sin(radSwr) * (rswr + 2f * skaalaFontti));
                     // The colour uses the raw Muuttujat.Swr, not the smoothed position. It turns
                     // orange-red as soon as SWR exceeds 2, even while the needle is still moving.
-                    using (Pen penSwr = new Pen(Muuttujat.Swr > 2.0f ? Color.OrangeRed : Color.FromArgb(70, 70, 70), ailePaks * 0.9f)) { g.DrawLine(penSwr, cx, cy, xSwr, ySwr); }
+                    using (Pen penSwr = new Pen(Muuttujat.Swr > 2.0f ? Color.OrangeRed : Color.FromArgb(70, 70, 70), viisariPaks * 0.9f)) { g.DrawLine(penSwr, cx, cy, xSwr, ySwr); }
                 }
 
                 // The hub is drawn after the needles so it covers their shared origin at the
@@ -488,12 +488,12 @@ namespace Hamlib_Mittari
                     }
                     else
                     {
-                        using (Brush dtSnap = new SolidBrush(Color.Black))
+                        using (Brush blackBrush = new SolidBrush(Color.Black))
                         {
                             // Receive mode shows only the text that Muuttujat formats; the numeric
                             // S reading is not formatted here.
                             string sGui = Muuttujat.HaeSMittariTekstina();
-                            g.DrawString(sGui, fontPohja, dtSnap, 20, this.Height - marginaali - 10);
+                            g.DrawString(sGui, fontPohja, blackBrush, 20, this.Height - marginaali - 10);
                         }
                     }
                 }
