@@ -408,8 +408,7 @@ namespace Hamlib_Mittari
                 {
                     float asteet = alkuAsteet + (alSuhde[i] * asteJana);
                     PiirraAsteikkoMerkki(g, cx, cy, ralc - 3, asteet, pituusMerkki, tyyliKynaOhut);
-                    Brush bas = alSuhde[i] <= 0.4f ? Brushes.DarkOrange : (alSuhde[i] == 0.6f ? Brushes.DarkOrange : Brushes.DarkOrange);
-                    PiirraTekstiKulmaan(g, alTeksti[i], asteet, cx, cy, ralc - (int)(10f * skaalaFontti), tyyliFontti, bas);
+                    PiirraTekstiKulmaan(g, alTeksti[i], asteet, cx, cy, ralc - (int)(10f * skaalaFontti), tyyliFontti, Brushes.DarkOrange);
                 }
 
                 // -----------------------------------------------------
