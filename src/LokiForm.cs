@@ -32,7 +32,6 @@ namespace Hamlib_Mittari
             this.StartPosition = FormStartPosition.CenterParent;
             this.MinimumSize = new Size(400, 300);
 
-            // Yhtenäiset UI-objektit ja moderni käyttöliittymä
             painikePaneeli = new Panel();
             painikePaneeli.Dock = DockStyle.Bottom;
             painikePaneeli.Height = 45;

@@ -18,21 +18,20 @@ namespace Hamlib_Mittari
     public class Smittari : UserControl
     {
         // Nykyiset sisäiset arvot, sileytyksellä liikkeet yms.
-        private float nykyinenSuhdePwr = 0f;
         /// <summary>
         /// Each position is a fraction from 0 to 1 of the 120° sweep. Only the tick handler writes
         /// it; OnPaint reads it to place the needles.
         /// </summary>
+        private float nykyinenSuhdePwr = 0f;
         private float nykyinenSuhdeSwr = 0f;
         private float nykyinenSuhdeS = 0f;
         private float nykyinenSuhdeAlc = 0f;
 
-        // Nopeudet lisätään
-        private float nopeusPwr = 0f;
         /// <summary>
         /// Velocities are in sweep fractions per tick and persist between ticks, which lets needles
         /// overshoot and settle. Only the NaN reset at the end of a tick sets them back to zero.
         /// </summary>
+        private float nopeusPwr = 0f;
         private float nopeusSwr = 0f;
         private float nopeusS = 0f;
         private float nopeusAlc = 0f;
@@ -70,10 +69,10 @@ namespace Hamlib_Mittari
         private void AnimaatioTimer_Tick(object sender, EventArgs e)
         {
             // Otetaan käyttäjän jäykkyys ja vaimennus talteen, mutta myös jo etukäteen järkevät testinumerot
-            float jaykkyys = Muuttujat.ViisarinJaykkyys > 0f ? Muuttujat.ViisarinJaykkyys : 8f;
             // Values of 0 or less fall back to the defaults 8 and 0.5, and so does NaN because the
             // comparison is then false. Damping therefore can never be zero; with damping of 1 or
             // more, velocity would grow and only the ±0.2 clamp would limit it.
+            float jaykkyys = Muuttujat.ViisarinJaykkyys > 0f ? Muuttujat.ViisarinJaykkyys : 8f;
             float vaimennus = Muuttujat.ViisarinVaimennus > 0f ? Muuttujat.ViisarinVaimennus : 0.5f;
                 
             // MAKSIMILIIKE frameta kohden (jyrkkien hyppyjen katkaisija)
@@ -234,11 +233,11 @@ namespace Hamlib_Mittari
             nykyinenSuhdeAlc = Math.Max(0f, Math.Min(1f, nykyinenSuhdeAlc));
 
             // Jos jostain virheestä tulee NaN, nollaa kaikki heti väkisin.
-            if (float.IsNaN(nykyinenSuhdePwr)) { nykyinenSuhdePwr = 0f; nopeusPwr = 0f; }
             // Math.Max and Math.Min return NaN when given NaN, so a NaN reading survives the
             // clamps. Resetting position and velocity here keeps the needle at 0 instead of
             // letting NaN reach the drawing math. A reading that stays NaN is reset again on every
             // tick.
+            if (float.IsNaN(nykyinenSuhdePwr)) { nykyinenSuhdePwr = 0f; nopeusPwr = 0f; }
             if (float.IsNaN(nykyinenSuhdeSwr)) { nykyinenSuhdeSwr = 0f; nopeusSwr = 0f; }
             if (float.IsNaN(nykyinenSuhdeS)) { nykyinenSuhdeS = 0f; nopeusS = 0f; }
             if (float.IsNaN(nykyinenSuhdeAlc)) { nykyinenSuhdeAlc = 0f; nopeusAlc = 0f; }
@@ -316,9 +315,9 @@ namespace Hamlib_Mittari
                 // -----------------------------------------------------
                 // 1. S-METRI (Yllä ja Ylhäällä)
                 // -----------------------------------------------------
-                g.DrawArc(tyyliKynaOhut, cx - rp, cy - rp, rp * 2, rp * 2, alkuAsteet, asteJana * 0.6f);
                 // Every scale line is drawn twice, at r and at r + xo. Here the first 60% of the S
                 // arc, up to S9, is black.
+                g.DrawArc(tyyliKynaOhut, cx - rp, cy - rp, rp * 2, rp * 2, alkuAsteet, asteJana * 0.6f);
                 g.DrawArc(tyyliKynaOhut, cx - (rp + xo), cy - (rp + xo), (rp + xo) * 2, (rp + xo) * 2, alkuAsteet, asteJana * 0.6f);
 
                 // The red part covers fractions 0.6 to 1.0, above S9.
@@ -367,9 +366,9 @@ namespace Hamlib_Mittari
                 // -----------------------------------------------------
                 // 3. SWR
                 // -----------------------------------------------------
-                g.DrawArc(tyyliKynaVihrea, cx - rswr, cy - rswr, rswr * 2, rswr * 2, alkuAsteet, asteJana * 0.25f);
                 // Green for 1–1.5 (0–0.25), black for 1.5–3 (0.25–0.60), and red from 3 to ∞
                 // (0.60–1.0).
+                g.DrawArc(tyyliKynaVihrea, cx - rswr, cy - rswr, rswr * 2, rswr * 2, alkuAsteet, asteJana * 0.25f);
                 g.DrawArc(tyyliKynaVihrea, cx - (rswr + xo), cy - (rswr + xo), (rswr + xo) * 2, (rswr + xo) * 2, alkuAsteet, asteJana * 0.25f);
                 g.DrawArc(tyyliKynaOhut, cx - rswr, cy - rswr, rswr * 2, rswr * 2, alkuAsteet + asteJana * 0.25f, asteJana * 0.35f);
                 g.DrawArc(tyyliKynaOhut, cx - (rswr + xo), cy - (rswr + xo), (rswr + xo) * 2, (rswr + xo) * 2, alkuAsteet + asteJana * 0.25f, asteJana * 0.35f);
@@ -393,8 +392,8 @@ namespace Hamlib_Mittari
                 // -----------------------------------------------------
                 // 4. ALC
                 // -----------------------------------------------------
-                g.DrawArc(tyyliKynaVihrea, cx - ralc, cy - ralc, ralc * 2, ralc * 2, alkuAsteet, asteJana * 0.5f);
                 // Green in the lower half and red in the upper half, split at ALC 50.
+                g.DrawArc(tyyliKynaVihrea, cx - ralc, cy - ralc, ralc * 2, ralc * 2, alkuAsteet, asteJana * 0.5f);
                 g.DrawArc(tyyliKynaVihrea, cx - (ralc + xo), cy - (ralc + xo), (ralc + xo) * 2, (ralc + xo) * 2, alkuAsteet, asteJana * 0.5f);
                 g.DrawArc(tyyliKynaPunainenPaks, cx - ralc, cy - ralc, ralc * 2, ralc * 2, alkuAsteet + asteJana * 0.5f, asteJana * 0.5f);
                 g.DrawArc(tyyliKynaPunainenPaks, cx - (ralc + xo), cy - (ralc + xo), (ralc + xo) * 2, (ralc + xo) * 2, alkuAsteet + asteJana * 0.5f, asteJana * 0.5f);
